@@ -1,0 +1,183 @@
+using System.Text;
+using Newtonsoft.Json;
+using Npgsql;
+using NLog;
+using Server.System;
+
+namespace Server.Git;
+
+public class ExcelSQL
+{
+    List<Sheet> sheets;
+    
+    private static readonly Logger logger = LogManager.GetCurrentClassLogger();
+    public ExcelSQL(List<Sheet> sheets)
+    {
+        this.sheets = sheets;
+    }
+
+    /// <summary>
+    /// Rebuilds the excel schema from scratch and sends one batch of CREATE and INSERT statements
+    /// per sheet.
+    /// </summary>
+    public void DataUpdate()
+    {
+        using (NpgsqlConnection connection = new NpgsqlConnection(Statics.EXCEL_SQL_URL))
+        {
+            try
+            {
+                // If this fails the catch only logs, so the caller still goes on to push the JSON.
+                connection.Open();
+                
+                var sql = "CREATE TABLE excel.";
+                var insert = "INSERT INTO excel.";
+                StringBuilder str = new StringBuilder();
+                StringBuilder insertStr = new StringBuilder();
+                
+                // The schema is dropped first so renamed or removed columns never linger; CASCADE
+                // also drops anything that depends on it.
+                ExecuteNonQuery(connection, "DROP SCHEMA excel CASCADE;CREATE SCHEMA excel AUTHORIZATION manager;");
+                str = new StringBuilder();
+                for (int i = 0; i < sheets.Count; i++)
+                {
+                    insertStr = new StringBuilder();
+                    insertStr.Append("(");
+                    // 테이블 생성 관련 코드
+                    str.Append(sql);
+                    str.Append(sheets[i].name);
+                    str.Append("(");
+                    // 데이터 삽입 관련 코드
+
+                    for (int j = 0; j < sheets[i].variable.Count; j++)
+                    {
+                        
+                        // Client-only columns are left out of both the table and the insert.
+                        if (sheets[i].dataEnum[j] == "client") continue;
+                        // A long column named "index" becomes the serial key; it gets no leading
+                        // comma, so it is expected to be the first column.
+                        if(sheets[i].type[j] == "long" && sheets[i].variable[j] == "index")
+                        {
+                            str.Append($"\"index\" SERIAL PRIMARY KEY");
+                            insertStr.Append("index");
+                            continue;
+                        }
+                        
+                        // The comma test uses the raw column number, so when column 0 is
+                        // client-only the first server column still gets a leading comma.
+                        if (j != 0)
+                        {
+                            str.Append(",");
+                            insertStr.Append(", ");
+                        }
+                        switch (sheets[i].type[j])
+                        {
+                            case "bool":
+                                str.Append($"\"{sheets[i].variable[j]}\" BOOL ");
+                                break;
+                            case "int":
+                                str.Append($"\"{sheets[i].variable[j]}\" INT ");
+                                break;
+                            case "long":
+                                str.Append($"\"{sheets[i].variable[j]}\" INT8 ");
+                                break;
+                            case "float":
+                                str.Append($"\"{sheets[i].variable[j]}\" FLOAT4 ");
+                                break;
+                            case "string":
+                            case "json":
+                                // Strings and JSON are capped at 255 characters; longer values
+                                // make the insert fail.
+                                str.Append($"\"{sheets[i].variable[j]}\" VARCHAR(255) ");
+                                break;
+                            case "enum":
+                                str.Append($"\"{sheets[i].variable[j]}\" INT2 ");
+                                break;
+                            case "text":
+                                str.Append($"\"{sheets[i].variable[j]}\" TEXT ");
+                                break;
+                            case "time":
+                                str.Append($"\"{sheets[i].variable[j]}\" timestamp ");
+                                break;
+                            // An unknown type adds the column name to the insert list but no
+                            // column, so the statement will not match.
+                            default:
+                                logger.Error("unknown data " + sheets[i].type[j]);
+                                break;
+                        }
+                        
+                        insertStr.Append($"\"{sheets[i].variable[j]}\"");
+                    }
+                    str.Append(");\n");
+                    
+                    insertStr.Append(") VALUES ");
+                    
+                    bool isFine = true;
+                    
+                    
+                    str.Append(insert);
+                    str.Append(sheets[i].name);
+                    str.Append(insertStr.ToString());
+                    
+                    foreach (var pair in sheets[i].dicViewer)
+                    {
+                        
+                        // isFine marks the first row, so commas go only between value tuples.
+                        if(isFine) isFine = !isFine;
+                        else str.Append(", ");
+                        str.Append("(");
+                        for (int j = 0; j < sheets[i].variable.Count; j++)
+                        {
+                            if (sheets[i].dataEnum[j] == "client") continue;
+                            if(j != 0) str.Append(", ");
+                            switch (sheets[i].type[j])
+                            {
+                                case "bool" :
+                                case "int" :
+                                case "long" :
+                                case "float" :
+                                case "enum" :
+                                    // Numbers and booleans go in as their .NET text form, which
+                                    // depends on the current culture; for example 1.5 may come out
+                                    // as 1,5 under some cultures.
+                                    str.Append($"{pair.Value[sheets[i].variable[j]]}");
+                                    break; 
+                                case "string" :
+                                case "json" :
+                                case "text" :
+                                    // Single quotes are doubled so values cannot end the literal;
+                                    // a null cell becomes an empty string.
+                                    str.Append($"'{Convert.ToString(pair.Value[sheets[i].variable[j]])?.Replace("'", "''")}'");
+                                    break; 
+                                case "time" :
+                                    // A time cell has to hold a DateTime, or the cast throws and
+                                    // the whole batch is dropped.
+                                    str.Append($"'{((DateTime)pair.Value[sheets[i].variable[j]]).ToString("yyyy-MM-dd HH:mm:ss")}'");
+                                    break;
+                                default:
+                                    logger.Error("unknown data value " + sheets[i].type[j]);
+                                    break;
+                            }
+                        }
+                        str.Append(")");
+                    }
+                    str.Append(";");
+                }
+                // All sheets go in one command, so one bad statement stops the rest from running.
+                ExecuteNonQuery(connection, str.ToString());
+            }
+            catch (Exception ex)
+            {
+                logger.Error("Error: " + ex.Message);
+            }
+        }
+    }
+    
+    private void ExecuteNonQuery(NpgsqlConnection connection, string query)
+    {
+        using (NpgsqlCommand command = new NpgsqlCommand(query, connection))
+        {
+            logger.Info(query);
+            command.ExecuteNonQuery();
+        }
+    }
+}

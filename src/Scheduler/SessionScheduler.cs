@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using NLog;
+using Server.Service;
+using Server.SQL;
+using Server.System;
+using StackExchange.Redis;
+
+
+namespace Server.Scheduler
+{
+    public class SessionScheduler : Server.System.Scheduler
+    {
+        private static readonly ILogger logger = LogManager.GetCurrentClassLogger();
+
+        /// <summary>
+        /// The list is walked from the end so that removing entry i does not shift the indexes
+        /// still to visit.
+        /// </summary>
+        public override void Process()
+        {
+            List<string> loginUUIDs = Statics.redis.GetList<string>("LoginUser");
+            DateTime now = DateTime.Now;
+            for (int i = loginUUIDs.Count - 1; i >= 0; i--)
+            {
+                string temp = Statics.redis.GetHash("end_login", "UserInfo", loginUUIDs[i]);
+                // A session idle for 10 minutes or more is dropped. The stored time is written
+                // with DateTime.Now.ToString() and read back with DateTime.Parse, so both sides
+                // rely on the same current culture.
+                if ((now - DateTime.Parse(temp)).TotalMinutes >= 10)
+                {
+                    Statics.redis.RemoveList(i, loginUUIDs[i], "LoginUser");
+                    Statics.redis.RemoveKey("UserSession", loginUUIDs[i]);
+                }
+            }
+        }
+        /// <summary>
+        /// Creates a login token for the user and returns it. A user who already holds a token in
+        /// "LoginUsers" gets a fresh one that replaces the old entry.
+        /// </summary>
+        public static string addSession(User user)
+        {
+            string UUID = Guid.NewGuid().ToString();
+
+            Dictionary<string, string> LU = Statics.redis.GetAllHash("LoginUsers");
+
+            logger.Info($"New User : {user.nickname}");
+            foreach (var dic in LU)
+            {
+                // Each value in "LoginUsers" must parse as an int user id, or this throws.
+                if (int.Parse(dic.Value) == user.id)
+                {
+                    Statics.redis.RemoveHash(dic.Key);
+                    Statics.redis.SetHash(UUID, user.id.ToString(), "LoginUsers");
+                    // On a repeat login the cached UserInfo hash is left as it is and only its
+                    // end_login time is refreshed.
+                    SessionScheduler.updateSession(UUID);
+
+                    return UUID;
+                }
+            }
+
+            Statics.redis.SetHash(UUID, user.id.ToString(), "LoginUsers");
+
+            Dictionary<string, string> tempDic = new Dictionary<string, string>();
+            tempDic.Add("id", user.id.ToString());
+            tempDic.Add("uuid", user.uuid);
+            tempDic.Add("mail", user.mail);
+            tempDic.Add("nickname", user.nickname);
+            tempDic.Add("gold", user.gold.ToString());
+            tempDic.Add("free_cash", user.free_cash.ToString());
+            tempDic.Add("pay_cash", user.pay_cash.ToString());
+            tempDic.Add("end_login", DateTime.Now.ToString());
+            
+            Statics.redis.SetHash(tempDic, "UserInfo", user.id.ToString());
+
+            return UUID;
+        }
+
+        public static void updateSession(string UUID)
+        {
+            // The UUID must already be present in "LoginUsers", or int.Parse gets no number to
+            // read.
+            int UID = int.Parse(Statics.redis.GetHash(UUID, "LoginUsers"));
+            Statics.redis.SetHash("end_login", DateTime.Now.ToString(), "UserInfo", UID.ToString());
+        }
+
+        public static User GetUser(string UUID)
+        {
+            User user = new User();
+
+            int UID = int.Parse(Statics.redis.GetHash(UUID, "LoginUsers"));
+            Dictionary<string, string> tempDic = Statics.redis.GetAllHash("UserInfo", UID.ToString());
+
+            user.id = int.Parse(tempDic["id"]);
+            user.uuid = tempDic["uuid"];
+            user.mail = tempDic["mail"];
+            user.nickname = tempDic["nickname"];
+            user.gold = int.Parse(tempDic["gold"]);
+            user.free_cash = int.Parse(tempDic["free_cash"]);
+            user.pay_cash = int.Parse(tempDic["pay_cash"]);
+
+            // Reading a user also counts as activity, so it pushes back the idle expiry.
+            Statics.redis.SetHash("end_login", DateTime.Now.ToString(), "UserInfo", UID.ToString());
+
+            return user;
+        }
+    }
+}

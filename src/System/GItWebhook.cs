@@ -1,0 +1,78 @@
+using NLog;
+using Server.Git;
+using Server.System;
+using System.Diagnostics;
+
+namespace Server.System;
+
+public class GItWebhook
+{
+    private static readonly ILogger logger = LogManager.GetCurrentClassLogger();
+
+    public static bool isUpdate = true;
+
+    public static Thread thread;
+    private static AbstractGit git;
+    public static ErrorResp successResp;
+
+
+    public static string Process(HttpContext context)
+    {
+        isUpdate = !isUpdate;
+        if (isUpdate) {
+            return successResp.ToJson();
+        }
+
+        string resp;
+        try
+        {
+            string version = (string)context.Request.Headers["X-Gitea-Delivery"];
+            logger.Info("SaveVersion : " + version);
+            resp = successResp.ToJson();
+
+            if (version == "" || version.Length < 15)
+                return resp;
+
+            ProtocolProcessor.version = version;
+
+            // 스레드가 실행 안되어 있으면 실행
+            // 되어 있으면 Restart 시켜주기
+            if (thread.ThreadState == global::System.Threading.ThreadState.Stopped) { // 실행완료
+                logger.Info("new excel update");
+                thread = new Thread(git.Init);
+                thread.Start();
+            }
+            else if (thread.ThreadState == global::System.Threading.ThreadState.WaitSleepJoin || thread.ThreadState == global::System.Threading.ThreadState.Running) {
+                logger.Info("new excel restart");
+                git.isRestart = true;
+            }
+
+        }
+        catch (RuntimeException e)
+        {
+            ErrorResp resperr = new ErrorResp(e);
+            resp = resperr.ToJson();
+            logger.Error("GetErrorResponse : " + resp);
+        }
+        catch (Exception e)
+        {
+            ErrorResp resperr = new ErrorResp();
+            resp = resperr.ToJson();
+            logger.Error("GetErrorResponse : " + e.ToString());
+        }
+
+        return resp;
+    }
+
+    public static void Init()
+    {
+        git = new XlsxToJson();
+
+        thread = new Thread(git.Init);
+
+        successResp = new ErrorResp();
+        successResp.status = 200;
+        successResp.message = "Success";
+        thread.Start();
+    }
+}
