@@ -1,5 +1,4 @@
 using System.Threading.Channels;
-using Server.System.WebSocketSQL;
 
 /// <summary>
 /// Result codes sent to clients; the values are on the wire and must not change.

@@ -15,6 +15,8 @@ class Program
 
         app.MapPost("/", ProtocolProcessor.Process);
         app.MapPost("/git", GItWebhook.Process);
+        app.MapGet("/spin", Server.HTML.Spin.Main);
+        app.MapPost("/spin/random", Server.HTML.Spin.Random);
         app.Run(Statics.URL);
     }
 }

@@ -90,7 +90,7 @@ public class Crypto
         string str4 = str2.Substring(leng, leng);
         string str5 = str2.Substring(leng * 2, leng);
   
-        decrypting = str5 + str4 + str3 + str1;
+        decrypting = str5 + str3 + str4 + str1;
         decrypting = decrypting.Substring(1);
   
         byte[] dics = Convert.FromBase64String(decrypting);
@@ -133,7 +133,7 @@ public class Crypto
             var memoryStream = new MemoryStream(cipherTextBytes);
             var cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read);
             var numArray = new byte[cipherTextBytes.Length];
-            var count = cryptoStream.Read(numArray, 0, numArray.Length);
+            var count = cryptoStream.ReadAtLeast(numArray, numArray.Length, false);
             memoryStream.Close();
             cryptoStream.Close();
             return Encoding.UTF8.GetString(numArray, 0, count);

@@ -494,10 +494,10 @@ namespace Server.Manager
             if(j == -1)
             {
                 addConsumableItem.Add(item);
-            } else
+            } else if(addConsumableItem[j] != _consumableItem[i])
             {
-                // This adds to addConsumableItem[j] even when i already merged the count into the
-                // same object, in which case that object's count is raised twice.
+                // A stack made new in this request is the same object in both lists, and its
+                // count was already raised above.
                 addConsumableItem[j].count += item.count;
             }
 
@@ -530,10 +530,9 @@ namespace Server.Manager
             if(j == -1)
             {
                 addEtcItem.Add(item);
-            } else
+            } else if(addEtcItem[j] != _etcItem[i])
             {
-                // Same double-count case as consumables when j points at an entry that is also in
-                // _etcItem.
+                // Same as consumables: a stack made new in this request is raised only once.
                 addEtcItem[j].count += item.count;
             }
 

@@ -14,23 +14,23 @@ namespace Server.Scheduler
         private static readonly ILogger logger = LogManager.GetCurrentClassLogger();
 
         /// <summary>
-        /// The list is walked from the end so that removing entry i does not shift the indexes
-        /// still to visit.
+        /// Walks a copy of "LoginUsers" (session to user id), so removing a session does not
+        /// disturb the walk.
         /// </summary>
         public override void Process()
         {
-            List<string> loginUUIDs = Statics.redis.GetList<string>("LoginUser");
+            Dictionary<string, string> loginUsers = Statics.redis.GetAllHash("LoginUsers");
             DateTime now = DateTime.Now;
-            for (int i = loginUUIDs.Count - 1; i >= 0; i--)
+            foreach (var loginUser in loginUsers)
             {
-                string temp = Statics.redis.GetHash("end_login", "UserInfo", loginUUIDs[i]);
+                string temp = Statics.redis.GetHash("end_login", "UserInfo", loginUser.Value);
                 // A session idle for 10 minutes or more is dropped. The stored time is written
                 // with DateTime.Now.ToString() and read back with DateTime.Parse, so both sides
                 // rely on the same current culture.
                 if ((now - DateTime.Parse(temp)).TotalMinutes >= 10)
                 {
-                    Statics.redis.RemoveList(i, loginUUIDs[i], "LoginUser");
-                    Statics.redis.RemoveKey("UserSession", loginUUIDs[i]);
+                    Statics.redis.RemoveHash(loginUser.Key, "LoginUsers");
+                    Statics.redis.RemoveKey("UserInfo", loginUser.Value);
                 }
             }
         }
@@ -50,7 +50,7 @@ namespace Server.Scheduler
                 // Each value in "LoginUsers" must parse as an int user id, or this throws.
                 if (int.Parse(dic.Value) == user.id)
                 {
-                    Statics.redis.RemoveHash(dic.Key);
+                    Statics.redis.RemoveHash(dic.Key, "LoginUsers");
                     Statics.redis.SetHash(UUID, user.id.ToString(), "LoginUsers");
                     // On a repeat login the cached UserInfo hash is left as it is and only its
                     // end_login time is refreshed.

@@ -22,7 +22,7 @@ namespace Server.Service
             userInfo.Add("gold", req.user.gold.ToString());
             userInfo.Add("free_cash", req.user.free_cash.ToString());
             userInfo.Add("pay_cash", req.user.pay_cash.ToString());
-            Statics.redis.SetHash(userInfo, "UserInfo", req.uuid);
+            Statics.redis.SetHash(userInfo, "UserInfo", req.user.id.ToString());
             Statics.userSQL.SaveChanges();
             Statics.resetShopItemSQL.SaveChanges();
             Statics.shopItemSQL.SaveChanges();

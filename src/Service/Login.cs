@@ -7,7 +7,6 @@ using Server.Scheduler;
 using Server.SQL;
 using Server.SQL.Excel;
 using Server.System;
-using Server.Test;
 
 namespace Server.Service
 {

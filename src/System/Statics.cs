@@ -6,9 +6,9 @@ namespace Server.System
 {
     public static class Statics
     {
-        public static readonly string SQL_URL = "Host=192.168.1.2;Port=5432;Username=manager;Password=<db-password>;Database=project_thewar;";
-        public static readonly string EXCEL_SQL_URL = "Host=192.168.1.2;Port=5432;Username=manager;Password=<db-password>;Database=project_thewar;";
-        public static readonly string remoteUrl = "https://manager:<git-password>@git.example/Team.thewar/thewar_excel.git";
+        public static readonly string SQL_URL = Environment.GetEnvironmentVariable("SQL_URL") ?? "Host=192.168.1.2;Port=5432;Username=manager;Password=<db-password>;Database=project_thewar;";
+        public static readonly string EXCEL_SQL_URL = Environment.GetEnvironmentVariable("EXCEL_SQL_URL") ?? "Host=192.168.1.2;Port=5432;Username=manager;Password=<db-password>;Database=project_thewar;";
+        public static readonly string remoteUrl = Environment.GetEnvironmentVariable("REMOTE_URL") ?? "https://manager:<git-password>@git.example/Team.thewar/thewar_excel.git";
 
         public static readonly Redis redis = new Redis(host:"localhost", port : 6379, db : 1, password : "<redis-password>");
 

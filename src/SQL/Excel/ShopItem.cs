@@ -14,7 +14,9 @@ public enum eItemType
 {
     exp = 1,
     package = 2, 
-    random = 3
+    random = 3,
+    buf = 4,
+    use = 5
 }
 
 public enum eRewardItemType
