@@ -20,7 +20,8 @@ for i in $(seq 30); do as_postgres -c 'SELECT 1' >/dev/null 2>&1 && break; sleep
 if [ -z "$(as_postgres -c "SELECT 1 FROM pg_roles WHERE rolname = 'manager'")" ]; then
     as_postgres -c "CREATE ROLE manager LOGIN PASSWORD 'manager'"
 fi
-if [ -z "$(as_postgres -c "SELECT 1 FROM pg_database WHERE datname = '$db'")" ]; then
-    as_postgres -c "CREATE DATABASE \"$db\" OWNER manager"
+# The name goes in as a psql variable, which psql quotes, and not as text of the statement.
+if [ -z "$(echo "SELECT 1 FROM pg_database WHERE datname = :'db'" | as_postgres -v db="$db")" ]; then
+    echo 'CREATE DATABASE :"db" OWNER manager' | as_postgres -v db="$db"
     PGPASSWORD=manager psql -h 127.0.0.1 -p "$port" -U manager -d "$db" -v ON_ERROR_STOP=1 -q -f "$here/gamedb.sql"
 fi
