@@ -1,7 +1,6 @@
--- Schema of the game database: the tables of src/SQL, and the empty schema "excel" that the data
--- sync (src/Git/ExcelSQL.cs) drops and fills again. Load it as role manager.
+-- Schema of the game database: the tables of src/SQL. The schema "excel" is made and filled by the
+-- data sync (src/Git/ExcelSQL.cs). Load it as role manager.
 CREATE SCHEMA gamedb;
-CREATE SCHEMA excel AUTHORIZATION manager;
 
 CREATE TABLE gamedb."user" (
     id serial PRIMARY KEY,

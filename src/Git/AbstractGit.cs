@@ -88,8 +88,8 @@ public abstract class AbstractGit
 
     private void Push(string excel)
     {
-        // An empty string means a workbook failed to load, so nothing is written, committed or
-        // pushed.
+        // An empty string means a workbook failed to load or the excel tables were not rebuilt, so
+        // nothing is written, committed or pushed.
         if (excel == "") return;
         
         using (StreamWriter writer = new StreamWriter(repositoryPath+"/excel.json"))

@@ -70,11 +70,11 @@ class ExcelManager
     /// </summary>
     public bool ExcelLoad(string path)
     {
-        Workbook workbook = new Workbook(_pathFile);
-        WorksheetCollection worksheets = workbook.Worksheets;
-        _sheets = new List<Sheet>();
         try
         {
+            Workbook workbook = new Workbook(_pathFile);
+            WorksheetCollection worksheets = workbook.Worksheets;
+            _sheets = new List<Sheet>();
             for (int i = 0; i < worksheets.Count; i++)
             {
                 List<string> variable = new List<string>();

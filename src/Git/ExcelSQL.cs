@@ -18,15 +18,15 @@ public class ExcelSQL
 
     /// <summary>
     /// Rebuilds the excel schema from scratch and sends one batch of CREATE and INSERT statements
-    /// per sheet.
+    /// per sheet. Returns false when the rebuild failed.
     /// </summary>
-    public void DataUpdate()
+    public bool DataUpdate()
     {
         using (NpgsqlConnection connection = new NpgsqlConnection(Statics.EXCEL_SQL_URL))
         {
             try
             {
-                // If this fails the catch only logs, so the caller still goes on to push the JSON.
+                // If this fails the catch logs it and returns false, so the caller does not push the JSON.
                 connection.Open();
                 
                 var sql = "CREATE TABLE excel.";
@@ -35,11 +35,14 @@ public class ExcelSQL
                 StringBuilder insertStr = new StringBuilder();
                 
                 // The schema is dropped first so renamed or removed columns never linger; CASCADE
-                // also drops anything that depends on it.
-                ExecuteNonQuery(connection, "DROP SCHEMA excel CASCADE;CREATE SCHEMA excel AUTHORIZATION manager;");
+                // also drops anything that depends on it. The first sync finds no schema to drop.
+                ExecuteNonQuery(connection, "DROP SCHEMA IF EXISTS excel CASCADE;CREATE SCHEMA excel AUTHORIZATION manager;");
                 str = new StringBuilder();
                 for (int i = 0; i < sheets.Count; i++)
                 {
+                    // Client-only columns are skipped, so the first column written is the first
+                    // server one and only the columns after it get a leading comma.
+                    int first = sheets[i].dataEnum.FindIndex(n => n != "client");
                     insertStr = new StringBuilder();
                     insertStr.Append("(");
                     // 테이블 생성 관련 코드
@@ -54,7 +57,7 @@ public class ExcelSQL
                         // Client-only columns are left out of both the table and the insert.
                         if (sheets[i].dataEnum[j] == "client") continue;
                         // A long column named "index" becomes the serial key; it gets no leading
-                        // comma, so it is expected to be the first column.
+                        // comma, so it is expected to be the first server column.
                         if(sheets[i].type[j] == "long" && sheets[i].variable[j] == "index")
                         {
                             str.Append($"\"index\" SERIAL PRIMARY KEY");
@@ -62,9 +65,7 @@ public class ExcelSQL
                             continue;
                         }
                         
-                        // The comma test uses the raw column number, so when column 0 is
-                        // client-only the first server column still gets a leading comma.
-                        if (j != 0)
+                        if (j != first)
                         {
                             str.Append(",");
                             insertStr.Append(", ");
@@ -108,6 +109,8 @@ public class ExcelSQL
                         insertStr.Append($"\"{sheets[i].variable[j]}\"");
                     }
                     str.Append(");\n");
+                    // A sheet with no data rows gets its table and no INSERT.
+                    if (sheets[i].dicViewer.Count == 0) continue;
                     
                     insertStr.Append(") VALUES ");
                     
@@ -128,7 +131,7 @@ public class ExcelSQL
                         for (int j = 0; j < sheets[i].variable.Count; j++)
                         {
                             if (sheets[i].dataEnum[j] == "client") continue;
-                            if(j != 0) str.Append(", ");
+                            if(j != first) str.Append(", ");
                             switch (sheets[i].type[j])
                             {
                                 case "bool" :
@@ -138,8 +141,8 @@ public class ExcelSQL
                                 case "enum" :
                                     // Numbers and booleans go in as their .NET text form, which
                                     // depends on the current culture; for example 1.5 may come out
-                                    // as 1,5 under some cultures.
-                                    str.Append($"{pair.Value[sheets[i].variable[j]]}");
+                                    // as 1,5 under some cultures. An empty cell goes in as NULL.
+                                    str.Append($"{pair.Value[sheets[i].variable[j]] ?? "NULL"}");
                                     break; 
                                 case "string" :
                                 case "json" :
@@ -150,8 +153,8 @@ public class ExcelSQL
                                     break; 
                                 case "time" :
                                     // A time cell has to hold a DateTime, or the cast throws and
-                                    // the whole batch is dropped.
-                                    str.Append($"'{((DateTime)pair.Value[sheets[i].variable[j]]).ToString("yyyy-MM-dd HH:mm:ss")}'");
+                                    // the whole batch is dropped; an empty cell goes in as NULL.
+                                    str.Append(pair.Value[sheets[i].variable[j]] == null ? "NULL" : $"'{((DateTime)pair.Value[sheets[i].variable[j]]).ToString("yyyy-MM-dd HH:mm:ss")}'");
                                     break;
                                 default:
                                     logger.Error("unknown data value " + sheets[i].type[j]);
@@ -168,8 +171,10 @@ public class ExcelSQL
             catch (Exception ex)
             {
                 logger.Error("Error: " + ex.Message);
+                return false;
             }
         }
+        return true;
     }
     
     private void ExecuteNonQuery(NpgsqlConnection connection, string query)

@@ -69,7 +69,7 @@ public class XlsxToJson : AbstractGit
         if (sheets != null && sheetServer.Count != 0)
         {
             ExcelSQL sql = new ExcelSQL(sheetServer);
-            sql.DataUpdate();
+            if (!sql.DataUpdate()) return "";
         }
         // The client JSON maps sheet name to row key to column values.
         return JsonConvert.SerializeObject(dicClient);

@@ -106,12 +106,14 @@ namespace Server.HTML
                                     document.getElementById('roulette').innerText = selectedText;
                                     document.getElementById('selectedTextInput').value = selectedText;
                                     spinning = false;
+                                    document.getElementById('spinForm').submit();
                                 }
                             }, 2000); // 2 seconds
                         }, timeout);
                         timeout += 2000; // 2 seconds
                     });
                 } else {
+                    spinning = false;
                     alert('Please enter at least one text.');
                 }
             }

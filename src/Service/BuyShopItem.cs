@@ -59,6 +59,10 @@ namespace Server.Service
             else
             {
                 resetShopItem = Statics.resetShopItemSQL.SelectUid(user.id).Find(n => n.id == req.reset_id);
+                if (resetShopItem == null)
+                {
+                    throw new RuntimeException("Not Data", Error.NoData);
+                }
                 if (resetShopItem.count == 0)
                 {
                     throw new RuntimeException("Not Buy Count", Error.ErrorData);

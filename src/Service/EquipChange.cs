@@ -94,6 +94,20 @@ namespace Server.Service
                     default:
                         break;
                 }
+                // 다른 유닛이 끼고 있던 장비면 그 유닛의 칸을 비운다
+                if (newEquipment.equip_unit != 0 && newEquipment.equip_unit != deckUnitInfo.id)
+                {
+                    DeckUnitInfo oldUnit = Statics.deckUnitInfoSQL.SelectItem(user.id, newEquipment.equip_unit);
+                    switch (equipData.part)
+                    {
+                        case 0: oldUnit.equip0_id = 0; break;
+                        case 1: oldUnit.equip1_id = 0; break;
+                        case 2: oldUnit.equip2_id = 0; break;
+                        case 3: oldUnit.equip3_id = 0; break;
+                        case 4: oldUnit.equip4_id = 0; break;
+                        case 5: oldUnit.equip5_id = 0; break;
+                    }
+                }
                 newEquipment.equip_unit = deckUnitInfo.id;
             }
             else

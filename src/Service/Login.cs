@@ -24,10 +24,10 @@ namespace Server.Service
             if (req.uuid == "")
             {
                 user = Statics.userSQL.SelectMail(req.mail);
+                // 메일만으로는 새 계정만 만든다, 이미 있는 계정은 uuid 로 로그인
                 if(user != null)
                 {
-                    userDeck = Statics.deckInfoSQL.SelectUid(user.id);
-                    itemManager = new ItemManager(user);
+                    throw new RuntimeException("Already User", Error.ErrorData);
                 }  
             }
             else
@@ -112,7 +112,7 @@ namespace Server.Service
 
                 // 10001 에 필요한 데이터
                 int itemCount = shopList[0].buy_count;
-                DateTime endDate = DateTime.UtcNow.AddDays(1);
+                DateTime endDate = DateTime.UtcNow.Date.AddDays(1);
                 // 데이터 추가
                 for (int i = 0; i < itemCount; i++)
                 {
@@ -162,7 +162,7 @@ namespace Server.Service
                 int daysUntilWednesday = ((int)DayOfWeek.Wednesday - (int)today.DayOfWeek + 7) % 7;
                 if (daysUntilWednesday == 0) daysUntilWednesday = 7;
                 // 다음 수요일의 날짜 구하기
-                DateTime endDate = today.AddDays(daysUntilWednesday);
+                DateTime endDate = today.Date.AddDays(daysUntilWednesday);
 
                 // 데이터 추가
                 for (int i = 0; i < itemCount; i++)

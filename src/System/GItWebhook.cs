@@ -2,6 +2,7 @@ using NLog;
 using Server.Git;
 using Server.System;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 
 namespace Server.System;
 
@@ -16,6 +17,9 @@ public class GItWebhook
     public static ErrorResp successResp;
 
 
+    // Gitea's calls can come in on several request threads at once: one at a time flips isUpdate
+    // and checks or starts the update thread.
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public static string Process(HttpContext context)
     {
         isUpdate = !isUpdate;

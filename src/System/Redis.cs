@@ -85,14 +85,14 @@ namespace Server.System
                     stringType.Add(KeySet(keys), value);
             }
             else
-                db.StringSet(KeySet(keys), JsonConvert.SerializeObject(value));
+                db.StringSet(KeySet(keys), value);
         }
 
 
         public string? GetString(params string[] keys)
         {
             if (local)
-                return stringType[KeySet(keys)];
+                return stringType.GetValueOrDefault(KeySet(keys));
             else
                 return db.StringGet(KeySet(keys));
         }
@@ -124,7 +124,7 @@ namespace Server.System
             if (local)
                 listType[KeySet(keys)].RemoveAt(index);
             else
-                db.ListRemove(KeySet(keys), JsonConvert.SerializeObject(value), index);
+                db.ListRemove(KeySet(keys), JsonConvert.SerializeObject(value), 1);
         }
 
         public void SetList<T>(List<T> value, params string[] keys)
@@ -176,7 +176,10 @@ namespace Server.System
             if (local)
             {
                 if (zType.ContainsKey(KeySet(keys)))
+                {
+                    zType[KeySet(keys)].RemoveAll(r => r.value == rank.value);
                     zType[KeySet(keys)].Add(rank);
+                }
                 else
                     zType.Add(KeySet(keys), new List<Rank>{rank});
                 
@@ -200,7 +203,7 @@ namespace Server.System
         public long GetZRank(string value, params string[] keys)
         {
             if (local)
-                return zType[KeySet(keys)].FindIndex((n => n.value == value)) + 1;
+                return zType[KeySet(keys)].FindIndex((n => n.value == value));
             else
                 return (long)db.SortedSetRank(KeySet(keys), value);
         }
@@ -248,7 +251,7 @@ namespace Server.System
             }
             else
             {
-                db.HashSet(KeySet(keys), field, JsonConvert.SerializeObject(value));
+                db.HashSet(KeySet(keys), field, value);
             }
         }
 

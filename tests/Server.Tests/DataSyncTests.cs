@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
+using Server.Git;
 using Server.System;
 using Xunit;
 
@@ -23,6 +24,31 @@ public class DataSyncTests
         Assert.Equal(Client.Scalar("SELECT value FROM gamedb.dynamic_data WHERE id = 1"), ProtocolProcessor.version);
 
         Assert.Contains("update excel data", ServerFixture.Run("git", "log --format=%s", Statics.remoteUrl));
+    }
+
+    [Fact]
+    public void ExcelSQL_BuildsOddSheetsOnAFreshSchema()
+    {
+        // Column 0 is client-only; amount, flag and at are empty cells. The second sheet has no rows.
+        var odd = new Sheet("oddsheet", new() { "note", "index", "amount", "flag", "at" },
+            new() { "client", "server", "server", "server", "server" }, new() { "string", "long", "int", "bool", "time" },
+            new() { [1] = new() { ["note"] = "x", ["index"] = 1, ["amount"] = null, ["flag"] = null, ["at"] = null } });
+        var empty = new Sheet("emptysheet", new() { "index" }, new() { "server" }, new() { "long" }, new());
+        string broken = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+        File.WriteAllText(broken, "not a workbook");
+
+        Client.Scalar("DROP SCHEMA excel CASCADE");
+        try
+        {
+            Assert.True(new ExcelSQL(new() { odd, empty }).DataUpdate());
+            Assert.Equal(1L, Client.Scalar("SELECT count(*) FROM excel.oddsheet WHERE amount IS NULL AND flag IS NULL AND at IS NULL"));
+            Assert.Equal(0L, Client.Scalar("SELECT count(*) FROM excel.emptysheet"));
+            Assert.False(new ExcelManager(broken).Play());
+        }
+        finally
+        {
+            new XlsxToJson().ChangeScript();
+        }
     }
 
     [Fact]

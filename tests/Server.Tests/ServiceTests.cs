@@ -24,14 +24,19 @@ public class ServiceTests
 
         string uuid = (string)first["uuid"];
         var byUuid = Client.Send(new { cmd = 101, uuid });
-        var byMail = Client.Login(mail);
+        var again = Client.Send(new { cmd = 101, uuid });
         Assert.Equal(200, byUuid.Status());
         Assert.False((bool)byUuid["new_user"]);
-        Assert.Equal(uuid, (string)byMail["uuid"]);
-        Assert.NotEqual((string)byUuid["session"], (string)byMail["session"]);
+        Assert.Equal(uuid, (string)again["uuid"]);
+        Assert.NotEqual((string)byUuid["session"], (string)again["session"]);
         // Each login replaces the account's session.
         Assert.Equal(502, Client.Send(new { cmd = 0, uuid = (string)byUuid["session"] }).Status());
-        Assert.Equal(200, Client.Send(new { cmd = 0, uuid = (string)byMail["session"] }).Status());
+        Assert.Equal(200, Client.Send(new { cmd = 0, uuid = (string)again["session"] }).Status());
+
+        // A mail alone makes accounts and opens none: the account's uuid is its login.
+        var byMail = Client.Login(mail);
+        Assert.Equal(501, byMail.Status());
+        Assert.Null(byMail["uuid"]);
 
         Assert.Equal(900, Client.Send(new { cmd = 101, uuid = "no-such-uuid" }).Status());
     }
@@ -97,6 +102,13 @@ public class ServiceTests
         var off = Client.Send(new { cmd = 200, uuid = session, unit_id = unit, equipment_id = second, is_equipment = false });
         Assert.Equal(0, (int)off["deck_unit_info"]["equip0_id"]);
         Assert.Equal(0, (int)off["equipment"]["equip_unit"]);
+
+        // Equipment worn by another unit moves, and leaves that unit's slot empty.
+        int other = (int)login["deck_unit"][1]["id"];
+        Client.Send(new { cmd = 200, uuid = session, unit_id = unit, equipment_id = first, is_equipment = true });
+        var moved = Client.Send(new { cmd = 200, uuid = session, unit_id = other, equipment_id = first, is_equipment = true });
+        Assert.Equal(other, (int)moved["equipment"]["equip_unit"]);
+        Assert.Equal(0, Client.Scalar("SELECT equip0_id FROM gamedb.deck_unit_info WHERE id = $1", unit));
 
         Assert.Equal(900, Client.Send(new { cmd = 200, uuid = session, unit_id = unit, equipment_id = int.MaxValue, is_equipment = true }).Status());
     }
