@@ -11,11 +11,11 @@ using System.Text;
 /// </summary>
 public class Crypto
 {
-    private const string str = "1234567890abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ";
+    private const string prefixChars = "1234567890abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ";
     private SHA256 sha = new SHA256Managed();
 
     const string strPassword = "PASSWORD_PLACEHOLDER";
-    const string vi = "IV_PLACEHOLDER16";
+    const string strIV = "IV_PLACEHOLDER16";
 
     private const int keysize = 256;
 
@@ -59,7 +59,7 @@ public class Crypto
         var encrypting2Bytes = Encoding.UTF8.GetBytes(encrypt);
         encrypt = Convert.ToBase64String(encrypting2Bytes);
 
-        encrypt = encrypt.Insert(0, str[RandomNumberGenerator.GetInt32(str.Length)].ToString());
+        encrypt = encrypt.Insert(0, prefixChars[RandomNumberGenerator.GetInt32(prefixChars.Length)].ToString());
         int leng = (int)(encrypt.Length * 0.3f);
         int leng2 = leng * 2;
         int leng3 = leng * 3;
@@ -82,10 +82,10 @@ public class Crypto
         
         int len = decrypting.Length;
         int leng = (int)(len * 0.3f);
-        int leng7 = len - leng * 3;
+        int tailLength = len - leng * 3;
   
-        string str1 = decrypting.Substring(0, leng7);
-        string str2 = decrypting.Substring(leng7, decrypting.Length - leng7);
+        string str1 = decrypting.Substring(0, tailLength);
+        string str2 = decrypting.Substring(tailLength, decrypting.Length - tailLength);
         string str3 = str2.Substring(0, leng);
         string str4 = str2.Substring(leng, leng);
         string str5 = str2.Substring(leng * 2, leng);
@@ -102,7 +102,7 @@ public class Crypto
     
     public string Encrypt(string plainText)
     {
-        var iv = Encoding.UTF8.GetBytes(vi);
+        var iv = Encoding.UTF8.GetBytes(strIV);
         var plainTextBytes = Encoding.UTF8.GetBytes(plainText);
         var passwordBytes = new PasswordDeriveBytes(strPassword, null);
         var keyBytes = passwordBytes.GetBytes(keysize / 8);
@@ -123,7 +123,7 @@ public class Crypto
     {
         try
         {
-            var iv = Encoding.ASCII.GetBytes(vi);
+            var iv = Encoding.ASCII.GetBytes(strIV);
             var cipherTextBytes = Convert.FromBase64String(cipherText);
             var passwordBytes = new PasswordDeriveBytes(strPassword, null);
             var keyBytes = passwordBytes.GetBytes(keysize / 8);
@@ -185,7 +185,7 @@ public class Crypto
         rijndaelCipher.BlockSize = 0x80;
     
         byte[] encryptedData = Convert.FromBase64String(textToDecrypt);
-        byte[] pwdBytes = Encoding.UTF8.GetBytes(vi);
+        byte[] pwdBytes = Encoding.UTF8.GetBytes(strIV);
         byte[] keyBytes = new byte[0x10];
         int len = pwdBytes.Length;
         if (len > keyBytes.Length)
@@ -207,7 +207,7 @@ public class Crypto
     
         rijndaelCipher.KeySize = 128;
         rijndaelCipher.BlockSize = 128;
-        byte[] pwdBytes = Encoding.UTF8.GetBytes(vi);
+        byte[] pwdBytes = Encoding.UTF8.GetBytes(strIV);
         byte[] keyBytes = new byte[16];
         int len = pwdBytes.Length;
         if (len > keyBytes.Length)

@@ -95,15 +95,15 @@ class ExcelManager
                 
                 // When the first column is named "index" its value is the row key, so a repeated
                 // index throws. Otherwise keys are 0-based, e.g. sheet row 4 becomes key 0.
-                bool index = variable[0] == "index";
+                bool hasIndex = variable[0] == "index";
                 for (int j = 4; j <= row; j++)
                 {
-                    Dictionary<string, object> test = new Dictionary<string, object>();
+                    Dictionary<string, object> rowValues = new Dictionary<string, object>();
                     for (int k = 0; k <= column; k++)
                     {
-                        test.Add(variable[k], worksheet.Cells[j, k].Value);
+                        rowValues.Add(variable[k], worksheet.Cells[j, k].Value);
                     }
-                    values.Add(index ? (int)worksheet.Cells[j, 0].Value : j-4, test);
+                    values.Add(hasIndex ? (int)worksheet.Cells[j, 0].Value : j-4, rowValues);
                 }
                 
                 Sheet sheet = new Sheet(worksheet.Name, variable, dataEnum, valueType, values);

@@ -114,7 +114,7 @@ public class ExcelSQL
                     
                     insertStr.Append(") VALUES ");
                     
-                    bool isFine = true;
+                    bool isFirstRow = true;
                     
                     
                     str.Append(insert);
@@ -124,8 +124,8 @@ public class ExcelSQL
                     foreach (var pair in sheets[i].dicViewer)
                     {
                         
-                        // isFine marks the first row, so commas go only between value tuples.
-                        if(isFine) isFine = !isFine;
+                        // Commas go only between value tuples, not before the first row.
+                        if(isFirstRow) isFirstRow = !isFirstRow;
                         else str.Append(", ");
                         str.Append("(");
                         for (int j = 0; j < sheets[i].variable.Count; j++)

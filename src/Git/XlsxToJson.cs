@@ -40,23 +40,23 @@ public class XlsxToJson : AbstractGit
                             var name = viewers[j].name;
                             // The rows are copied so that removing server columns for the client
                             // does not change the sheet the server still uses.
-                            Dictionary<long, Dictionary<string, object>> temp1 = new Dictionary<long, Dictionary<string, object>>();
+                            Dictionary<long, Dictionary<string, object>> clientRows = new Dictionary<long, Dictionary<string, object>>();
                             foreach (var pair in viewers[j].dicViewer)
                             {
-                                temp1.Add(pair.Key, new Dictionary<string, object>(pair.Value));
+                                clientRows.Add(pair.Key, new Dictionary<string, object>(pair.Value));
                             }
                             for (int k = 1; k < viewers[j].dataEnum.Count; k++)
                             {
                                 if (viewers[j].dataEnum[k] == "server")
                                 {
-                                    foreach (var pair in temp1)
+                                    foreach (var pair in clientRows)
                                     {
                                         pair.Value.Remove(viewers[j].variable[k]);
                                     }
                                 }
                             }
                             
-                            dicClient.Add(name, temp1);
+                            dicClient.Add(name, clientRows);
                             sheetServer.Add(viewers[j]);
                             break;
                     }

@@ -30,9 +30,9 @@ namespace Server.SQL {
     {
         public override DbSet<ResetShopItem> table { get; set; }
 
-        public void Update(ResetShopItem ResetShopItem)
+        public void Update(ResetShopItem resetShopItem)
         {
-            table.Update(ResetShopItem);
+            table.Update(resetShopItem);
         }
 
         public override List<ResetShopItem> SelectUid(int user_id) {

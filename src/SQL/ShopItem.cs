@@ -20,9 +20,9 @@ namespace Server.SQL{
     {
         public override DbSet<ShopItem> table {  get; set; }
 
-        public void Update(ShopItem ShopItem)
+        public void Update(ShopItem shopItem)
         {
-            table.Update(ShopItem);
+            table.Update(shopItem);
         }
 
         public override List<ShopItem> SelectUid(int user_id)

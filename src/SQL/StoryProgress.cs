@@ -21,9 +21,9 @@ namespace Server.SQL
     {
         public override DbSet<StoryProgress> table { get; set; }
 
-        public void Update(StoryProgress etcItem)
+        public void Update(StoryProgress storyProgress)
         {
-            table.Update(etcItem);
+            table.Update(storyProgress);
         }
 
         public override List<StoryProgress> SelectUid(int user_id)

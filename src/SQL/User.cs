@@ -65,16 +65,16 @@ namespace Server.SQL {
 
         public void Update(User user) {
 
-            User User = (from data in table
+            User saved = (from data in table
                          where data.id == user.id
                          select data).SingleOrDefault();
 
-            User.nickname = user.nickname;
-            User.gold = user.gold;
-            User.free_cash = user.free_cash;
-            User.pay_cash = user.pay_cash;
+            saved.nickname = user.nickname;
+            saved.gold = user.gold;
+            saved.free_cash = user.free_cash;
+            saved.pay_cash = user.pay_cash;
 
-            table.Update(User);
+            table.Update(saved);
         }
 
         public override List<User> SelectUid(int user_id)

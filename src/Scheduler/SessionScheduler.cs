@@ -23,11 +23,11 @@ namespace Server.Scheduler
             DateTime now = DateTime.Now;
             foreach (var loginUser in loginUsers)
             {
-                string temp = Statics.redis.GetHash("end_login", "UserInfo", loginUser.Value);
+                string endLogin = Statics.redis.GetHash("end_login", "UserInfo", loginUser.Value);
                 // A session idle for 10 minutes or more is dropped. The stored time is written
                 // with DateTime.Now.ToString() and read back with DateTime.Parse, so both sides
                 // rely on the same current culture.
-                if ((now - DateTime.Parse(temp)).TotalMinutes >= 10)
+                if ((now - DateTime.Parse(endLogin)).TotalMinutes >= 10)
                 {
                     Statics.redis.RemoveHash(loginUser.Key, "LoginUsers");
                     Statics.redis.RemoveKey("UserInfo", loginUser.Value);
@@ -42,15 +42,15 @@ namespace Server.Scheduler
         {
             string UUID = Guid.NewGuid().ToString();
 
-            Dictionary<string, string> LU = Statics.redis.GetAllHash("LoginUsers");
+            Dictionary<string, string> loginUsers = Statics.redis.GetAllHash("LoginUsers");
 
             logger.Info($"New User : {user.nickname}");
-            foreach (var dic in LU)
+            foreach (var loginUser in loginUsers)
             {
                 // Each value in "LoginUsers" must parse as an int user id, or this throws.
-                if (int.Parse(dic.Value) == user.id)
+                if (int.Parse(loginUser.Value) == user.id)
                 {
-                    Statics.redis.RemoveHash(dic.Key, "LoginUsers");
+                    Statics.redis.RemoveHash(loginUser.Key, "LoginUsers");
                     Statics.redis.SetHash(UUID, user.id.ToString(), "LoginUsers");
                     // On a repeat login the cached UserInfo hash is left as it is and only its
                     // end_login time is refreshed.
@@ -62,17 +62,17 @@ namespace Server.Scheduler
 
             Statics.redis.SetHash(UUID, user.id.ToString(), "LoginUsers");
 
-            Dictionary<string, string> tempDic = new Dictionary<string, string>();
-            tempDic.Add("id", user.id.ToString());
-            tempDic.Add("uuid", user.uuid);
-            tempDic.Add("mail", user.mail);
-            tempDic.Add("nickname", user.nickname);
-            tempDic.Add("gold", user.gold.ToString());
-            tempDic.Add("free_cash", user.free_cash.ToString());
-            tempDic.Add("pay_cash", user.pay_cash.ToString());
-            tempDic.Add("end_login", DateTime.Now.ToString());
+            Dictionary<string, string> userInfo = new Dictionary<string, string>();
+            userInfo.Add("id", user.id.ToString());
+            userInfo.Add("uuid", user.uuid);
+            userInfo.Add("mail", user.mail);
+            userInfo.Add("nickname", user.nickname);
+            userInfo.Add("gold", user.gold.ToString());
+            userInfo.Add("free_cash", user.free_cash.ToString());
+            userInfo.Add("pay_cash", user.pay_cash.ToString());
+            userInfo.Add("end_login", DateTime.Now.ToString());
             
-            Statics.redis.SetHash(tempDic, "UserInfo", user.id.ToString());
+            Statics.redis.SetHash(userInfo, "UserInfo", user.id.ToString());
 
             return UUID;
         }
@@ -90,15 +90,15 @@ namespace Server.Scheduler
             User user = new User();
 
             int UID = int.Parse(Statics.redis.GetHash(UUID, "LoginUsers"));
-            Dictionary<string, string> tempDic = Statics.redis.GetAllHash("UserInfo", UID.ToString());
+            Dictionary<string, string> userInfo = Statics.redis.GetAllHash("UserInfo", UID.ToString());
 
-            user.id = int.Parse(tempDic["id"]);
-            user.uuid = tempDic["uuid"];
-            user.mail = tempDic["mail"];
-            user.nickname = tempDic["nickname"];
-            user.gold = int.Parse(tempDic["gold"]);
-            user.free_cash = int.Parse(tempDic["free_cash"]);
-            user.pay_cash = int.Parse(tempDic["pay_cash"]);
+            user.id = int.Parse(userInfo["id"]);
+            user.uuid = userInfo["uuid"];
+            user.mail = userInfo["mail"];
+            user.nickname = userInfo["nickname"];
+            user.gold = int.Parse(userInfo["gold"]);
+            user.free_cash = int.Parse(userInfo["free_cash"]);
+            user.pay_cash = int.Parse(userInfo["pay_cash"]);
 
             // Reading a user also counts as activity, so it pushes back the idle expiry.
             Statics.redis.SetHash("end_login", DateTime.Now.ToString(), "UserInfo", UID.ToString());

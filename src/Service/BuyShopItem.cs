@@ -14,7 +14,7 @@ namespace Server.Service
     {
         BuyShopItemReq req = null;
 
-        void SaveSQL(ItemManager item)
+        void SaveSQL(ItemManager itemManager)
         {
             Statics.userSQL.Update(req.user);
             Dictionary<string, string> userInfo = new Dictionary<string, string>();
@@ -26,7 +26,7 @@ namespace Server.Service
             Statics.userSQL.SaveChanges();
             Statics.resetShopItemSQL.SaveChanges();
             Statics.shopItemSQL.SaveChanges();
-            item.box.SaveSQL();
+            itemManager.box.SaveSQL();
         }
 
         public override string Process()

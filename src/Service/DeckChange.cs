@@ -31,46 +31,46 @@ namespace Server.Service
                 if (userUnit.FindIndex(data => data.id == unit_id) == -1) throw new RuntimeException("Not Unit", Error.NoData);
             }
 
-            int deckCount = -1;
+            int deckIndex = -1;
             for (int i = 0; i < userDeck.Count; i++)
             {
                 if (userDeck[i].id == req.deck_id)
                 {
-                    deckCount = i;
+                    deckIndex = i;
                     break;
                 }
             }
-            if (deckCount == -1) throw new RuntimeException("Not Deck", Error.NoData);
+            if (deckIndex == -1) throw new RuntimeException("Not Deck", Error.NoData);
 
 
-            if (userDeck[deckCount].deck_unit0_id == req.deck_unit[0] &&
-                userDeck[deckCount].deck_unit1_id == req.deck_unit[1] &&
-                userDeck[deckCount].deck_unit2_id == req.deck_unit[2] &&
-                userDeck[deckCount].deck_unit3_id == req.deck_unit[3] &&
-                userDeck[deckCount].deck_unit4_id == req.deck_unit[4] &&
-                userDeck[deckCount].deck_unit5_id == req.deck_unit[5] &&
-                userDeck[deckCount].deck_unit6_id == req.deck_unit[6] &&
-                userDeck[deckCount].deck_unit7_id == req.deck_unit[7] &&
-                userDeck[deckCount].deck_unit8_id == req.deck_unit[8]
+            if (userDeck[deckIndex].deck_unit0_id == req.deck_unit[0] &&
+                userDeck[deckIndex].deck_unit1_id == req.deck_unit[1] &&
+                userDeck[deckIndex].deck_unit2_id == req.deck_unit[2] &&
+                userDeck[deckIndex].deck_unit3_id == req.deck_unit[3] &&
+                userDeck[deckIndex].deck_unit4_id == req.deck_unit[4] &&
+                userDeck[deckIndex].deck_unit5_id == req.deck_unit[5] &&
+                userDeck[deckIndex].deck_unit6_id == req.deck_unit[6] &&
+                userDeck[deckIndex].deck_unit7_id == req.deck_unit[7] &&
+                userDeck[deckIndex].deck_unit8_id == req.deck_unit[8]
                 )
             {
-                return makeResp(userDeck[deckCount]);
+                return makeResp(userDeck[deckIndex]);
             }
 
-            userDeck[deckCount].deck_unit0_id = req.deck_unit[0];
-            userDeck[deckCount].deck_unit1_id = req.deck_unit[1];
-            userDeck[deckCount].deck_unit2_id = req.deck_unit[2];
-            userDeck[deckCount].deck_unit3_id = req.deck_unit[3];
-            userDeck[deckCount].deck_unit4_id = req.deck_unit[4];
-            userDeck[deckCount].deck_unit5_id = req.deck_unit[5];
-            userDeck[deckCount].deck_unit6_id = req.deck_unit[6];
-            userDeck[deckCount].deck_unit7_id = req.deck_unit[7];
-            userDeck[deckCount].deck_unit8_id = req.deck_unit[8];
+            userDeck[deckIndex].deck_unit0_id = req.deck_unit[0];
+            userDeck[deckIndex].deck_unit1_id = req.deck_unit[1];
+            userDeck[deckIndex].deck_unit2_id = req.deck_unit[2];
+            userDeck[deckIndex].deck_unit3_id = req.deck_unit[3];
+            userDeck[deckIndex].deck_unit4_id = req.deck_unit[4];
+            userDeck[deckIndex].deck_unit5_id = req.deck_unit[5];
+            userDeck[deckIndex].deck_unit6_id = req.deck_unit[6];
+            userDeck[deckIndex].deck_unit7_id = req.deck_unit[7];
+            userDeck[deckIndex].deck_unit8_id = req.deck_unit[8];
 
-            Statics.deckInfoSQL.Update(userDeck[deckCount]);
+            Statics.deckInfoSQL.Update(userDeck[deckIndex]);
             SaveSQL();
 
-            return makeResp(userDeck[deckCount]);
+            return makeResp(userDeck[deckIndex]);
         }
 
         public override Protocol ProtocolValue() => Protocol.DeckChange;

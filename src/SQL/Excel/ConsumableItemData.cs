@@ -38,16 +38,16 @@ namespace Server.SQL.Excel
             foreach (KeyValuePair<long, Dictionary<string, object>> viewer in data.dicViewer)
             {
 
-                ConsumableItemData addGrow = new ConsumableItemData();
+                ConsumableItemData addConsumableItemData = new ConsumableItemData();
 
 
-                addGrow.index = viewer.Key;
-                addGrow.name = (string)viewer.Value["name"];
-                addGrow.item_type = (eItemType)viewer.Value["item_type"];
-                addGrow.reward = (int)viewer.Value["reward"];
+                addConsumableItemData.index = viewer.Key;
+                addConsumableItemData.name = (string)viewer.Value["name"];
+                addConsumableItemData.item_type = (eItemType)viewer.Value["item_type"];
+                addConsumableItemData.reward = (int)viewer.Value["reward"];
                 
 
-                consumableItemData.Add(viewer.Key, addGrow);
+                consumableItemData.Add(viewer.Key, addConsumableItemData);
             }
         }
     }

@@ -35,13 +35,13 @@ namespace Server.SQL.Excel
             foreach (KeyValuePair<long, Dictionary<string, object>> viewer in data.dicViewer)
             {
 
-                EquipmentData addSoulCategory = new EquipmentData();
+                EquipmentData addEquipmentData = new EquipmentData();
 
 
-                addSoulCategory.index = viewer.Key;
-                addSoulCategory.part = (int)viewer.Value["part"];
+                addEquipmentData.index = viewer.Key;
+                addEquipmentData.part = (int)viewer.Value["part"];
 
-                equipmentData.Add(viewer.Key, addSoulCategory);
+                equipmentData.Add(viewer.Key, addEquipmentData);
             }
         }
     }

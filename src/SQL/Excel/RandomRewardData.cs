@@ -35,16 +35,16 @@ namespace Server.SQL.Excel
 
         public List<RandomRewardData> getRandomRewardDataGroup(int group)
         {
-            List<RandomRewardData> randomRewardData1 = new List<RandomRewardData>();
+            List<RandomRewardData> groupRewardData = new List<RandomRewardData>();
             foreach (KeyValuePair<long, RandomRewardData> viewer in randomRewardData)
             {
                 if (viewer.Value.group == group)
                 {
-                    randomRewardData1.Add(viewer.Value);
+                    groupRewardData.Add(viewer.Value);
                 }
             }
 
-            return randomRewardData1;
+            return groupRewardData;
         }
 
         public void init(Sheet data)
