@@ -56,8 +56,7 @@ public class Crypto
 
     public string Encrypto(string encrypt)
     {
-        var encrypting2Bytes = Encoding.UTF8.GetBytes(encrypt);
-        encrypt = Convert.ToBase64String(encrypting2Bytes);
+        encrypt = Convert.ToBase64String(Encoding.UTF8.GetBytes(encrypt));
 
         encrypt = encrypt.Insert(0, prefixChars[RandomNumberGenerator.GetInt32(prefixChars.Length)].ToString());
         int leng = (int)(encrypt.Length * 0.3f);
@@ -68,17 +67,12 @@ public class Crypto
         string str2 = encrypt.Substring(leng, leng);
         string str3 = encrypt.Substring(leng2, leng);
         string str4 = encrypt.Substring(leng3, encrypt.Length - leng3);
-        encrypt = str4 + str2 + str3 + str1;
-        
-        encrypt = Encrypt(encrypt);
-
-        return encrypt;
+        return Encrypt(str4 + str2 + str3 + str1);
     }
 
     public string Decrypto(string cipherText)
     {
-        string decrypting = cipherText;
-        decrypting = Decrypt(decrypting);
+        string decrypting = Decrypt(cipherText);
         
         int len = decrypting.Length;
         int leng = (int)(len * 0.3f);
@@ -93,11 +87,7 @@ public class Crypto
         decrypting = str5 + str3 + str4 + str1;
         decrypting = decrypting.Substring(1);
   
-        byte[] dics = Convert.FromBase64String(decrypting);
-  
-        decrypting = Encoding.UTF8.GetString(dics);
-  
-        return decrypting;
+        return Encoding.UTF8.GetString(Convert.FromBase64String(decrypting));
     }
     
     public string Encrypt(string plainText)
@@ -138,7 +128,7 @@ public class Crypto
             cryptoStream.Close();
             return Encoding.UTF8.GetString(numArray, 0, count);
         }
-        catch(Exception e)
+        catch(Exception)
         {
             return string.Empty;
         }

@@ -37,7 +37,6 @@ public class ExcelSQL
                 // The schema is dropped first so renamed or removed columns never linger; CASCADE
                 // also drops anything that depends on it. The first sync finds no schema to drop.
                 ExecuteNonQuery(connection, "DROP SCHEMA IF EXISTS excel CASCADE;CREATE SCHEMA excel AUTHORIZATION manager;");
-                str = new StringBuilder();
                 for (int i = 0; i < sheets.Count; i++)
                 {
                     // Client-only columns are skipped, so the first column written is the first

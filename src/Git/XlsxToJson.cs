@@ -37,7 +37,6 @@ public class XlsxToJson : AbstractGit
                             dicClient.Add(viewers[j].name, viewers[j].dicViewer);
                             break;
                         case "all" :
-                            var name = viewers[j].name;
                             // The rows are copied so that removing server columns for the client
                             // does not change the sheet the server still uses.
                             Dictionary<long, Dictionary<string, object>> clientRows = new Dictionary<long, Dictionary<string, object>>();
@@ -56,7 +55,7 @@ public class XlsxToJson : AbstractGit
                                 }
                             }
                             
-                            dicClient.Add(name, clientRows);
+                            dicClient.Add(viewers[j].name, clientRows);
                             sheetServer.Add(viewers[j]);
                             break;
                     }

@@ -430,10 +430,9 @@ namespace Server.Manager
 
         public bool Add(DeckUnitInfo item)
         {
-            // Ownership is keyed by unit_data_id, counting both loaded units and units added in
-            // this session.
+            // Ownership is keyed by unit_data_id; units added in this session are in the loaded
+            // list too.
             int i = _deckUnitInfo.FindIndex(n => n.unit_data_id == item.unit_data_id);
-            int j = addDeckUnitInfo.FindIndex(n => n.unit_data_id == item.unit_data_id);
             if(i == -1) //첫 구매
             {
                 _deckUnitInfo.Add(item);

@@ -29,11 +29,9 @@ namespace Server.SQL {
         }
 
         public ConsumableItem SelectItem(int user_id, int consumable_item_id) {
-            ConsumableItem user = (from data in table
-                        where data.user_id == user_id && data.id == consumable_item_id
-                        select data).FirstOrDefault();
-
-            return user;
+            return (from data in table
+                    where data.user_id == user_id && data.id == consumable_item_id
+                    select data).FirstOrDefault();
         }
     }
 }

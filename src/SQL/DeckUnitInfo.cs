@@ -31,11 +31,9 @@ namespace Server.SQL {
         }
 
         public DeckUnitInfo SelectItem(int user_id, int unit_id) {
-            DeckUnitInfo userInfo = (from data in table
-                                     where data.user_id == user_id && data.id == unit_id
-                                     select data).FirstOrDefault();
-
-            return userInfo;
+            return (from data in table
+                    where data.user_id == user_id && data.id == unit_id
+                    select data).FirstOrDefault();
         }
 
     }

@@ -22,20 +22,16 @@ namespace Server.SQL
 
         public DynamicData SelectName(string name)
         {
-            DynamicData dynamicData = (from data in table
-                                       where data.name == name
-                                       select data).SingleOrDefault();
-
-            return dynamicData;
+            return (from data in table
+                    where data.name == name
+                    select data).SingleOrDefault();
         }
 
         public DynamicData GetDataByIndex(int id)
         {
-            DynamicData dynamicData = (from data in table
-                                       where data.id == id
-                                       select data).SingleOrDefault();
-
-            return dynamicData;
+            return (from data in table
+                    where data.id == id
+                    select data).SingleOrDefault();
         }
 
         public void Update(int id, string value)

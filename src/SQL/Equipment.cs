@@ -36,12 +36,10 @@ namespace Server.SQL
 
         public Equipment SelectItem(int user_id, int equipment_id)
         {
-            var user = from data in table
-                       where data.user_id == user_id
-                            && data.id == equipment_id
-                       select data;
-
-            return user.FirstOrDefault();
+            return (from data in table
+                    where data.user_id == user_id
+                         && data.id == equipment_id
+                    select data).FirstOrDefault();
         }
     }
 }

@@ -35,11 +35,9 @@ namespace Server.SQL
 
         public EtcItem SelectItem(int user_id, int etc_item_id)
         {
-            EtcItem user = (from data in table
-                        where data.user_id == user_id && data.id == etc_item_id
-                        select data).FirstOrDefault();
-
-            return user;
+            return (from data in table
+                    where data.user_id == user_id && data.id == etc_item_id
+                    select data).FirstOrDefault();
         }
     }
 }

@@ -48,19 +48,15 @@ namespace Server.SQL {
         public override DbSet<User> table { get; set; }
 
         public User SelectUuid(string uuid) {
-            User user = (from data in table
-                         where data.uuid == uuid
-                         select data).SingleOrDefault();
-
-            return user;
+            return (from data in table
+                    where data.uuid == uuid
+                    select data).SingleOrDefault();
         }
 
         public User SelectMail(string mail) {
-            User user = (from data in table
-                         where data.mail == mail
-                         select data).SingleOrDefault();
-
-            return user;
+            return (from data in table
+                    where data.mail == mail
+                    select data).SingleOrDefault();
         }
 
         public void Update(User user) {

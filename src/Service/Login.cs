@@ -261,8 +261,7 @@ namespace Server.Service
             }
 
             List<SQL.ShopItem> shopItem = Statics.shopItemSQL.SelectUid(user.id);
-            string ss = makeResp(user, session, dynamicData, userDeck, itemManager, newUser, resetShopItem, shopItem);
-            return ss;
+            return makeResp(user, session, dynamicData, userDeck, itemManager, newUser, resetShopItem, shopItem);
         }
 
         public override Protocol ProtocolValue() => Protocol.Login;

@@ -10,12 +10,10 @@ namespace Server.Service
     {
         private UseItemReq req;
         /// <summary>
-        /// The user is read but nothing is consumed; every request gets an empty response.
+        /// Nothing is consumed; every request gets an empty response.
         /// </summary>
         public override string Process()
         {
-            User user = req.user;
-
             return makeResp();
         }
 

@@ -30,7 +30,7 @@ public class GItWebhook
         string resp;
         try
         {
-            string version = (string)context.Request.Headers["X-Gitea-Delivery"];
+            string version = context.Request.Headers["X-Gitea-Delivery"];
             logger.Info("SaveVersion : " + version);
             resp = successResp.ToJson();
 
@@ -54,14 +54,12 @@ public class GItWebhook
         }
         catch (RuntimeException e)
         {
-            ErrorResp resperr = new ErrorResp(e);
-            resp = resperr.ToJson();
+            resp = new ErrorResp(e).ToJson();
             logger.Error("GetErrorResponse : " + resp);
         }
         catch (Exception e)
         {
-            ErrorResp resperr = new ErrorResp();
-            resp = resperr.ToJson();
+            resp = new ErrorResp().ToJson();
             logger.Error("GetErrorResponse : " + e.ToString());
         }
 

@@ -203,7 +203,7 @@ namespace Server.System
         public long GetZRank(string value, params string[] keys)
         {
             if (local)
-                return zType[KeySet(keys)].FindIndex((n => n.value == value));
+                return zType[KeySet(keys)].FindIndex(n => n.value == value);
             else
                 return (long)db.SortedSetRank(KeySet(keys), value);
         }
@@ -286,7 +286,7 @@ namespace Server.System
             {
                 var re = db.HashGetAll(KeySet(keys));
                 foreach (var v in re)
-                    h.Add(v.Name, (string)v.Value);
+                    h.Add(v.Name, v.Value);
             }
             return h;
         }
@@ -294,10 +294,7 @@ namespace Server.System
         public string? GetHash(string field, params string[] keys)
         {
             if (local)
-            {
-                Dictionary<string, string> h = new Dictionary<string, string>(hashType[KeySet(keys)]);
-                return h[field];
-            }
+                return hashType[KeySet(keys)][field];
             else
                 return db.HashGet(KeySet(keys), field);
         }

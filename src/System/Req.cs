@@ -40,7 +40,7 @@ public abstract class Req
             this.user = SessionScheduler.GetUser(uuid);
             return true;
         }
-        catch (Exception e)
+        catch (Exception)
         {
             return false;
         }
