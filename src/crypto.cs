@@ -171,12 +171,12 @@ public class Crypto
         rijndaelCipher.Mode = CipherMode.CBC;
         rijndaelCipher.Padding = PaddingMode.PKCS7;
     
-        rijndaelCipher.KeySize = 0x80;
-        rijndaelCipher.BlockSize = 0x80;
+        rijndaelCipher.KeySize = 128;
+        rijndaelCipher.BlockSize = 128;
     
         byte[] encryptedData = Convert.FromBase64String(textToDecrypt);
         byte[] pwdBytes = Encoding.UTF8.GetBytes(strIV);
-        byte[] keyBytes = new byte[0x10];
+        byte[] keyBytes = new byte[16];
         int len = pwdBytes.Length;
         if (len > keyBytes.Length)
         {

@@ -291,7 +291,7 @@ namespace Server.Service
             resp.reset_shop_item = resetShopItem;
             resp.shop_item = shopItem;
 
-            resp.status = 200;
+            resp.status = (int)Error.Success;
 
             return resp.ToJson();
         }

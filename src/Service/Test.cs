@@ -25,7 +25,7 @@ namespace Server.Service
         {
             AwakeTestResp resp = new AwakeTestResp();
 
-            resp.status = 200;
+            resp.status = (int)Error.Success;
 
             return resp.ToJson();
         }

@@ -75,7 +75,7 @@ namespace Server.Service
 		private string makeResp(int chapter)
 		{
 			UpdateStoryResp resp = new UpdateStoryResp();
-			resp.status = 200;
+			resp.status = (int)Error.Success;
 			resp.chapter = chapter;
 			return resp.ToJson();
 		}

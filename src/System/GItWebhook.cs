@@ -73,7 +73,7 @@ public class GItWebhook
         thread = new Thread(git.Init);
 
         successResp = new ErrorResp();
-        successResp.status = 200;
+        successResp.status = (int)Error.Success;
         successResp.message = "Success";
         thread.Start();
     }

@@ -43,7 +43,7 @@ public abstract class Resp
     /// <summary>
     /// 응답의 코드
     /// </summary>
-    public int status = 200;
+    public int status = (int)Error.Success;
 
     /// <summary>
     /// 응답의 값을 결합하여 json형식으로 변환
@@ -80,7 +80,7 @@ public class ErrorResp : Resp
     /// </summary>
     public ErrorResp()
     {
-        this.status = -1;
+        this.status = (int)Error.RuntimeException;
         this.message = "error : Unknown Error";
     }
 }
