@@ -103,10 +103,10 @@ public class Crypto
         var cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write);
         cryptoStream.Write(plainTextBytes, 0, plainTextBytes.Length);
         cryptoStream.FlushFinalBlock();
-        var array = memoryStream.ToArray();
+        var cipherTextBytes = memoryStream.ToArray();
         memoryStream.Close();
         cryptoStream.Close();
-        return Convert.ToBase64String(array);
+        return Convert.ToBase64String(cipherTextBytes);
     }
 
     public string Decrypt(string cipherText)
@@ -122,11 +122,11 @@ public class Crypto
             var decryptor = managed.CreateDecryptor(keyBytes, iv);
             var memoryStream = new MemoryStream(cipherTextBytes);
             var cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read);
-            var numArray = new byte[cipherTextBytes.Length];
-            var count = cryptoStream.ReadAtLeast(numArray, numArray.Length, false);
+            var plainTextBytes = new byte[cipherTextBytes.Length];
+            var count = cryptoStream.ReadAtLeast(plainTextBytes, plainTextBytes.Length, false);
             memoryStream.Close();
             cryptoStream.Close();
-            return Encoding.UTF8.GetString(numArray, 0, count);
+            return Encoding.UTF8.GetString(plainTextBytes, 0, count);
         }
         catch(Exception)
         {

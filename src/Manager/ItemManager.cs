@@ -101,11 +101,11 @@ namespace Server.Manager
                 }
                 case eRewardItemType.etc:
                 {
-                    EtcItem temp = new EtcItem();
-                    temp.user_id = user.id;
-                    temp.etc_item_data_id = data.return_item;
-                    temp.count = data.return_count;
-                    if (!box.Add(temp))
+                    EtcItem tempEtcItem = new EtcItem();
+                    tempEtcItem.user_id = user.id;
+                    tempEtcItem.etc_item_data_id = data.return_item;
+                    tempEtcItem.count = data.return_count;
+                    if (!box.Add(tempEtcItem))
                         throw new RuntimeException("Unknown Error [box.Add(etcItem)]", Error.RuntimeException);
 
                     break;
